@@ -114,7 +114,7 @@ namespace NetTrans
             {
                 WebRequest.DefaultWebProxy = null;
                 request = (HttpWebRequest)System.Net.WebRequest.Create(BuildUri("querytype=list&ver=" + cs.MainVer + "." + cs.ChildVer));
-                System.Net.ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(CSettingOper.CheckValidResult);
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(CheckValidResult);
                 request.UserAgent = @"Mozilla/4.0 (compatible; MSIE 8.0; Windows NT 6.0; Trident/4.0; SLCC1; .NET CLR 2.0.50727; .NET CLR 3.0.30729; .NET CLR 3.5.30729; InfoPath.2)";
                 request.Method = "GET";
                 request.ContentType = "text/html";
@@ -226,7 +226,7 @@ namespace NetTrans
             DateTime d1 = DateTime.Now;
 
             WebClient myWebClient = new WebClient();
-            ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(CSettingOper.CheckValidResult);
+            ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(CheckValidResult);
             myWebClient.Headers.Add("User-Agent:Mozilla/4.0 (compatible; MSIE 8.0; Windows NT 6.0; Trident/4.0; SLCC1; .NET CLR 2.0.50727; .NET CLR 3.0.30729; .NET CLR 3.5.30729; InfoPath.2)");
             try
             {
@@ -367,8 +367,8 @@ namespace NetTrans
         /// </summary>
         private static string CheckInside(string baseDir, string path)
         {
-            string root = Path.GetFullPath(baseDir + "\\");
-            string full = Path.GetFullPath(path);
+            string root = Path.GetFullPath((baseDir + "\\").Replace('\\', '/'));
+            string full = Path.GetFullPath(path.Replace('\\', '/'));
             if (!full.StartsWith(root, StringComparison.OrdinalIgnoreCase))
             {
                 throw new IOException("路径超出目录范围：" + path);

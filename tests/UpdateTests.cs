@@ -1,0 +1,68 @@
+namespace NetTrans.Tests
+{
+    using System.IO;
+    using Xunit;
+
+    /// <summary>
+    /// 检查、下载与实施升级
+    /// </summary>
+    public class UpdateTests
+    {
+        [Fact]
+        public void NewerFilesAreInstalledBackedUpAndRecorded()
+        {
+            using (Client c = new Client(new[] { Client.Record("g1", "a.txt", "2"), Client.Record("g2", "b.txt", "3", "sub") }, "a.txt=1"))
+            {
+                c.Serve("g1", "new a");
+                c.Serve("g2", "new b");
+                File.WriteAllText(Path.Combine(c.App, "a.txt"), "old a");
+
+                Assert.Equal(0, c.Run());
+
+                Assert.Equal("new a", c.Read("a.txt"));
+                Assert.Equal("new b", c.Read("sub/b.txt"));
+                string backup = Directory.GetDirectories(Path.Combine(c.App, "UpdateBackUp"))[0];
+                Assert.Equal("old a", File.ReadAllText(Path.Combine(backup, "a.txt")));
+                Assert.Contains("a.txt=1", File.ReadAllText(Path.Combine(backup, "UpdateSetting.info")));
+                Assert.Contains("a.txt=2", c.Read("UpdateSetting.info"));
+                Assert.Contains("sub\\b.txt=3", c.Read("UpdateSetting.info"));
+                Assert.Contains("实施升级文件b.txt", c.Read("Log.log"));
+                Assert.False(Directory.Exists(Path.Combine(c.App, "UpdateTemp")) && Directory.GetDirectories(Path.Combine(c.App, "UpdateTemp")).Length > 0);
+
+                Assert.Equal(0, c.Run());
+                Assert.DoesNotContain("下载", c.Output);
+            }
+        }
+
+        [Fact]
+        public void UnreachableServerIsReportedAndChangesNothing()
+        {
+            using (Client c = new Client(new string[0]))
+            {
+                File.WriteAllText(Path.Combine(c.App, "UpdateSetting.info"), "ServerUrl=http://127.0.0.1:" + Client.FreePort() + "\n");
+                string before = c.Read("UpdateSetting.info");
+
+                Assert.Equal(1, c.Run());
+
+                Assert.Contains("ConnectFailure", c.Output);
+                Assert.Equal(before, c.Read("UpdateSetting.info"));
+                Assert.Single(Directory.GetFileSystemEntries(c.App));
+            }
+        }
+
+        [Fact]
+        public void FileNameOutsideTheFolderIsRefused()
+        {
+            using (Client c = new Client(new[] { Client.Record("g1", @"..\..\evil.txt", "2") }))
+            {
+                c.Serve("g1", "evil");
+
+                Assert.Equal(0, c.Run());
+
+                Assert.Contains("路径超出目录范围", c.Output);
+                Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(c.App), "*evil*", SearchOption.AllDirectories));
+                Assert.DoesNotContain("evil", c.Read("UpdateSetting.info"));
+            }
+        }
+    }
+}
