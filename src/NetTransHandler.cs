@@ -297,6 +297,7 @@ namespace NetTrans
             try
             {
                 string[] adirs = Directory.GetDirectories(Pub.TempBackUpPath.Replace(@"\{0}", ""));
+                Array.Sort(adirs);
                 if (adirs.Length > 10)
                 {
                     Directory.Delete(appPath + @"\" + adirs[0], true);
