@@ -1,5 +1,6 @@
 namespace NetTrans.Tests
 {
+    using System;
     using System.IO;
     using Xunit;
 
@@ -62,6 +63,32 @@ namespace NetTrans.Tests
                 Assert.Contains("路径超出目录范围", c.Output);
                 Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(c.App), "*evil*", SearchOption.AllDirectories));
                 Assert.DoesNotContain("evil", c.Read("UpdateSetting.info"));
+            }
+        }
+
+        [Fact]
+        public void ServicesAreStoppedBeforeAndStartedAfterTheInstall()
+        {
+            using (Client c = new Client(new[] { Client.Record("g1", "a.dll", "2", stop: "appsvc;HELPER", start: "AppSvc") }))
+            {
+                c.Serve("g1", "new");
+                string services = Directory.CreateDirectory(Path.Combine(c.Srv, "services")).FullName;
+                File.WriteAllText(Path.Combine(services, "AppSvc"), "Running");
+                File.WriteAllText(Path.Combine(services, "Helper"), "Running");
+                Environment.SetEnvironmentVariable("NETTRANS_SERVICES", services);
+                try
+                {
+                    Assert.Equal(0, c.Run());
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("NETTRANS_SERVICES", null);
+                }
+
+                Assert.Equal("Stopped", File.ReadAllText(Path.Combine(services, "Helper")));
+                Assert.Equal("Running", File.ReadAllText(Path.Combine(services, "AppSvc")));
+                Assert.Equal("new", c.Read("a.dll"));
+                Assert.Contains("a.dll=2", c.Read("UpdateSetting.info"));
             }
         }
     }
