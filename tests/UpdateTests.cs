@@ -2,6 +2,7 @@ namespace NetTrans.Tests
 {
     using System;
     using System.IO;
+    using System.Threading;
     using Xunit;
 
     /// <summary>
@@ -89,6 +90,27 @@ namespace NetTrans.Tests
                 Assert.Equal("Running", File.ReadAllText(Path.Combine(services, "AppSvc")));
                 Assert.Equal("new", c.Read("a.dll"));
                 Assert.Contains("a.dll=2", c.Read("UpdateSetting.info"));
+            }
+        }
+
+        [Fact]
+        public void OwnFilesAreCopiedInByUpdateExeAndTheirFolderRemovedNextStart()
+        {
+            using (Client c = new Client(new[] { Client.Record("g1", "tool.txt", "2", "_updatesystemtempfiles") }))
+            {
+                c.Serve("g1", "new");
+                File.WriteAllText(Path.Combine(c.App, "tool.txt"), "old");
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "update.exe"), Path.Combine(c.App, "update.exe"));
+
+                Assert.Equal(0, c.Run());
+
+                for (int i = 0; i < 100 && c.Read("tool.txt") != "new"; i++)
+                {
+                    Thread.Sleep(100);
+                }
+                Assert.Equal("new", c.Read("tool.txt"));
+                Assert.Equal(0, c.Run());
+                Assert.False(Directory.Exists(Path.Combine(c.App, "_updatesystemtempfiles")));
             }
         }
     }
