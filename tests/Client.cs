@@ -8,6 +8,7 @@ namespace NetTrans.Tests
     using System.Net;
     using System.Net.Sockets;
     using System.Text;
+    using System.Threading;
     using Pub;
 
     /// <summary>
@@ -20,12 +21,8 @@ namespace NetTrans.Tests
         public int Port;
         public string Output;
 
-        /// <summary>
-        /// 服务器替身收到的请求
-        /// </summary>
-        public StringBuilder Requests = new StringBuilder();
-
         private Process server;
+        private StringBuilder requests = new StringBuilder();
 
         /// <summary>
         /// 服务器列出这些记录，设置文件指向它，并记录这些文件版本
@@ -43,11 +40,31 @@ namespace NetTrans.Tests
             si.RedirectStandardOutput = true;
             si.RedirectStandardError = true;
             server = Process.Start(si);
-            server.ErrorDataReceived += (s, e) => { lock (Requests) Requests.AppendLine(e.Data); };
+            server.ErrorDataReceived += (s, e) => { lock (requests) requests.AppendLine(e.Data); };
             server.BeginErrorReadLine();
             server.StandardOutput.ReadLine();
             File.WriteAllLines(Path.Combine(App, "UpdateSetting.info"), settings);
             File.AppendAllText(Path.Combine(App, "UpdateSetting.info"), "ServerUrl=http://127.0.0.1:" + Port + "\n");
+        }
+
+        /// <summary>
+        /// 服务器替身收到的请求，等到其中出现waitFor（最后一个请求）为止，最多10秒
+        /// </summary>
+        public string Requests(string waitFor)
+        {
+            for (int i = 0; ; i++)
+            {
+                string log;
+                lock (requests)
+                {
+                    log = requests.ToString();
+                }
+                if (log.Contains(waitFor) || i == 100)
+                {
+                    return log;
+                }
+                Thread.Sleep(100);
+            }
         }
 
         /// <summary>

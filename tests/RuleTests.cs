@@ -27,8 +27,9 @@ namespace NetTrans.Tests
                 Assert.Null(c.Read("missing2.txt"));
                 Assert.Equal("new", c.Read("missing1.txt"));
                 Assert.Equal("new", c.Read("exists2.txt"));
-                Assert.DoesNotContain("f=g1 ", c.Requests.ToString());
-                Assert.DoesNotContain("f=g2 ", c.Requests.ToString());
+                string requests = c.Requests("f=g4 ");
+                Assert.DoesNotContain("f=g1 ", requests);
+                Assert.DoesNotContain("f=g2 ", requests);
                 foreach (string name in new[] { "exists1", "missing2", "missing1", "exists2" })
                 {
                     Assert.Contains(name + ".txt=2", c.Read("UpdateSetting.info"));
@@ -69,8 +70,9 @@ namespace NetTrans.Tests
                 Assert.Contains("ChildVer=5", c.Read("UpdateSetting.info"));
                 Assert.Equal(0, c.Run());
 
-                Assert.Contains("querytype=list&ver=1.3 ", c.Requests.ToString());
-                Assert.Contains("querytype=list&ver=2.5 ", c.Requests.ToString());
+                string requests = c.Requests("querytype=list&ver=2.5 ");
+                Assert.Contains("querytype=list&ver=1.3 ", requests);
+                Assert.Contains("querytype=list&ver=2.5 ", requests);
             }
         }
 
@@ -103,8 +105,9 @@ namespace NetTrans.Tests
                 Assert.Equal(0, c.Run());
 
                 Assert.Equal("new", c.Read("a.txt"));
-                Assert.Contains("NeedProxy=1&querytype=list", c.Requests.ToString());
-                Assert.Contains("NeedProxy=1&querytype=d&f=g1", c.Requests.ToString());
+                string requests = c.Requests("NeedProxy=1&querytype=d&f=g1");
+                Assert.Contains("NeedProxy=1&querytype=list", requests);
+                Assert.Contains("NeedProxy=1&querytype=d&f=g1", requests);
             }
         }
     }
