@@ -308,7 +308,7 @@ namespace NetTrans
                 }
                 File.Copy(appPath + "\\"+"UpdateSetting.info", appPath + @"\" + TempBackUpPath + @"\" + "UpdateSetting.info", true);
                 CheckInside(appPath, appPath + @"\" + updateFileInfo.SavePath + @"\" + updateFileInfo.FileName);
-                CheckInside(appPath + @"\" + TempBackUpPath, appPath + @"\" + TempBackUpPath + @"\" + updateFileInfo.FileName);
+                CheckInside(appPath + @"\" + TempBackUpPath, appPath + @"\" + TempBackUpPath + @"\" + updateFileInfo.SavePath + @"\" + updateFileInfo.FileName);
                 StopServices(updateFileInfo.StopServices);
                 if (!Directory.Exists(appPath + @"\" + updateFileInfo.SavePath))
                 {
@@ -317,7 +317,8 @@ namespace NetTrans
                 //如果已经存在，先备份
                 if (File.Exists(appPath + @"\" + updateFileInfo.SavePath + @"\" + updateFileInfo.FileName))
                 {
-                    File.Copy(appPath + @"\" + updateFileInfo.SavePath + @"\" + updateFileInfo.FileName, appPath + @"\" + TempBackUpPath + @"\" + updateFileInfo.FileName, true);
+                    Directory.CreateDirectory(appPath + @"\" + TempBackUpPath + @"\" + updateFileInfo.SavePath);
+                    File.Copy(appPath + @"\" + updateFileInfo.SavePath + @"\" + updateFileInfo.FileName, appPath + @"\" + TempBackUpPath + @"\" + updateFileInfo.SavePath + @"\" + updateFileInfo.FileName, true);
                 }
                 if (!updateFileInfo.IsZipFile)
                     File.Copy(appPath + @"\" + TempSavePath + @"\" + updateFileInfo.FileName
@@ -723,11 +724,11 @@ namespace NetTrans
             }
             foreach (KeyValuePair<string, UpdateFileInfo> u in files)
             {
-                if (u.Value.CopyType != 1)
+                if (u.Value.CopyType != 1 && File.Exists(appPath + @"\" + TempBackUpPath + @"\" + u.Value.SavePath + @"\" + u.Value.FileName))
                 {
                     try
                     {
-                        File.Copy(CheckInside(appPath + @"\" + TempBackUpPath, appPath + @"\" + TempBackUpPath + @"\" + u.Value.FileName)
+                        File.Copy(CheckInside(appPath + @"\" + TempBackUpPath, appPath + @"\" + TempBackUpPath + @"\" + u.Value.SavePath + @"\" + u.Value.FileName)
                               , CheckInside(appPath, appPath + @"\" + u.Value.SavePath + @"\" + u.Value.FileName), true);
                         log(DateTime.Now + "\t" + "回滚文件" + u.Key + "成功！" + "\t" + "成功！");
                     }

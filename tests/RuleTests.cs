@@ -79,15 +79,21 @@ namespace NetTrans.Tests
         [Fact]
         public void FailedCriticalFileRollsBackFilesAndSettings()
         {
-            using (Client c = new Client(new[] { Client.Record("g1", "a.txt", "2"), Client.Record("g2", "crit.dll", "2", rollBack: true) }, "a.txt=1"))
+            using (Client c = new Client(new[] { Client.Record("g0", "added.txt", "2"), Client.Record("g1", "a.txt", "2"), Client.Record("g3", "a.txt", "2", "sub"),
+                Client.Record("g2", "crit.dll", "2", rollBack: true) }, "a.txt=1"))
             {
+                c.Serve("g0", "new");
                 c.Serve("g1", "new");
+                c.Serve("g3", "new");
                 File.WriteAllText(Path.Combine(c.App, "a.txt"), "old");
+                Directory.CreateDirectory(Path.Combine(c.App, "sub"));
+                File.WriteAllText(Path.Combine(c.App, "sub", "a.txt"), "old sub");
                 string before = c.Read("UpdateSetting.info");
 
                 Assert.Equal(0, c.Run());
 
                 Assert.Equal("old", c.Read("a.txt"));
+                Assert.Equal("old sub", c.Read("sub/a.txt"));
                 Assert.Equal(before, c.Read("UpdateSetting.info"));
                 Assert.Contains("回滚文件a.txt成功", c.Output);
             }
