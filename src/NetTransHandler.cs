@@ -359,6 +359,7 @@ namespace NetTrans
             catch (Exception ex)
             {
                 log(DateTime.Now + "\t" + "实施升级文件过程中发生错误！错误原因为" + ex.Message + "\t" + "失败！");
+                StartServices(updateFileInfo.StartServices);
                 return false;
             }
         }
@@ -399,6 +400,7 @@ namespace NetTrans
                             try
                             {
                                 crs.Stop();
+                                crs.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(cs.TimeOut));
                                 break;
                             }
                             catch(Exception ex)

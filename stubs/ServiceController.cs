@@ -1,11 +1,20 @@
 // Stand-in for the Windows service manager, compiled into the client in place of System.ServiceProcess
 // when the build is not on Windows. Each service is a file, named after it, in the folder that the
 // environment variable NETTRANS_SERVICES names (no variable: no services); Stop writes Stopped into
-// it and Start writes Running.
+// it, Start writes Running, and WaitForStatus waits until it holds the status.
 namespace System.ServiceProcess
 {
     using System;
     using System.IO;
+    using System.Threading;
+
+    /// <summary>
+    /// 服务的状态
+    /// </summary>
+    public enum ServiceControllerStatus
+    {
+        Stopped = 1
+    }
 
     /// <summary>
     /// Windows服务的替身
@@ -41,6 +50,22 @@ namespace System.ServiceProcess
         public void Stop()
         {
             File.WriteAllText(file, "Stopped");
+        }
+
+        /// <summary>
+        /// 等待服务进入指定的状态，超时则抛出异常
+        /// </summary>
+        public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
+        {
+            DateTime end = DateTime.Now + timeout;
+            while (File.ReadAllText(file) != desiredStatus.ToString())
+            {
+                if (DateTime.Now > end)
+                {
+                    throw new TimeoutException("服务" + ServiceName + "未能在时限内进入" + desiredStatus + "状态");
+                }
+                Thread.Sleep(100);
+            }
         }
 
         /// <summary>

@@ -70,12 +70,16 @@ namespace NetTrans.Tests
         [Fact]
         public void ServicesAreStoppedBeforeAndStartedAfterTheInstall()
         {
-            using (Client c = new Client(new[] { Client.Record("g1", "a.dll", "2", stop: "appsvc;HELPER", start: "AppSvc") }))
+            using (Client c = new Client(new[] { Client.Record("g1", "a.dll", "2", stop: "appsvc;HELPER", start: "AppSvc"),
+                Client.Record("g2", "b.dll", "2", stop: "Other", start: "Other") }))
             {
                 c.Serve("g1", "new");
+                c.Serve("g2", "new");
+                Directory.CreateDirectory(Path.Combine(c.App, "b.dll"));
                 string services = Directory.CreateDirectory(Path.Combine(c.Srv, "services")).FullName;
                 File.WriteAllText(Path.Combine(services, "AppSvc"), "Running");
                 File.WriteAllText(Path.Combine(services, "Helper"), "Running");
+                File.WriteAllText(Path.Combine(services, "Other"), "Running");
                 Environment.SetEnvironmentVariable("NETTRANS_SERVICES", services);
                 try
                 {
@@ -88,6 +92,7 @@ namespace NetTrans.Tests
 
                 Assert.Equal("Stopped", File.ReadAllText(Path.Combine(services, "Helper")));
                 Assert.Equal("Running", File.ReadAllText(Path.Combine(services, "AppSvc")));
+                Assert.Equal("Running", File.ReadAllText(Path.Combine(services, "Other")));
                 Assert.Equal("new", c.Read("a.dll"));
                 Assert.Contains("a.dll=2", c.Read("UpdateSetting.info"));
             }
