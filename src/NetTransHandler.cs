@@ -577,6 +577,13 @@ namespace NetTrans
                         {
                             process.StartInfo.Arguments=" \""+ (appPath+@"\" + u.Value.SavePath + @"\" + u.Value.FileName).Replace("//", "\\").Replace("/", "\\").Replace("\"", "") + "\"";
                             process.Start();
+                            process.WaitForExit();
+                            if (process.ExitCode != 0)
+                            {
+                                u.Value.UpdateState = emUpdateState.Failed;
+                                log(DateTime.Now + "\t" + "注册文件" + u.Value.SavePath + "\\" + u.Value.FileName + "\t" + "失败！退出码为" + process.ExitCode);
+                                continue;
+                            }
                             log(DateTime.Now + "\t" + "注册文件" + u.Value.SavePath + "\\" + u.Value.FileName + "\t" + "成功！");
                             if (u.Value.NeedReStart)
                             {
