@@ -73,7 +73,7 @@ namespace NetTrans
             logs = new List<string>();
             log(DateTime.Now+"\t"+"启动传输引擎"+"\t"+"成功！");
             TempSavePath=string.Format(Pub.TempSavePath,DateTime.Now.ToString("yyyyMMddhhmmss"));
-            TempBackUpPath = string.Format(Pub.TempBackUpPath,DateTime.Now.ToString("yyyyMMddhhmmss"));
+            TempBackUpPath = string.Format(Pub.TempBackUpPath,DateTime.Now.ToString("yyyyMMddHHmmss"));
             this.appPath = appPath;
             if(Directory.Exists( appPath+"\\_updatesystemtempfiles"))
             {
