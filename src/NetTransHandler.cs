@@ -94,7 +94,7 @@ namespace NetTrans
             if (!Directory.Exists(TempBackUpPath))
             {
                 Directory.CreateDirectory(TempBackUpPath);
-                log(DateTime.Now + "\t" + "创建备份目录" + TempBackUpPath + "\t" + "成功！"); ;
+                log(DateTime.Now + "\t" + "创建备份目录" + TempBackUpPath + "\t" + "成功！");
             }
         }
         
